@@ -1,0 +1,11 @@
+namespace LANDANIX.Module.Dashboard.Model;
+
+public class DashboardServiceConfigOption
+{
+    public string ConnectString { get; set; } = default;
+
+    public void SetConnectString(string connectString)
+    {
+        ConnectString = connectString;
+    }
+}
