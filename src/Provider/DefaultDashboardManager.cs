@@ -158,6 +158,7 @@ namespace LANDANIX.Module.Dashboard.Provider
                 DisplayName = dashboardData.DISPLAY_NAME,
                 Version = dashboardData.VERSION,
                 Type = dashboardData.DASHBOARD_TYPE,
+                Category = dashboardData.CATEGORY,
                 CreateAt = dashboardData.CREATE_AT
             };
             // Layout bytes are applied after the header fields are set; their format is whatever

@@ -80,9 +80,12 @@ public class MySqlDataQuery : DataQueryBase
         command.CommandTimeout = 120;
 
         //添加变量
-        foreach (var param in parameters)
+        if (parameters != default)
         {
-            command.Parameters.Add(new MySqlParameter(param.Key, param.Value ?? DBNull.Value));
+            foreach (var param in parameters)
+            {
+                command.Parameters.Add(new MySqlParameter(param.Key, param.Value ?? DBNull.Value));
+            }
         }
 
         var reader = command.ExecuteReader();

@@ -1,0 +1,11 @@
+namespace LANDANIX.Module.Dashboard.Model.Enums
+{
+    /// <summary>
+    /// 数据库类型
+    /// </summary>
+    public enum DBServerType
+    {
+        SqlServer,
+        MySql
+    }
+}
