@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using LANDANIX.Module.Dashboard.Provider;
 using LANDANIX.Module.Dashboard.Repositories;
 using LANDANIX.Module.Dashboard.Service;
@@ -42,7 +43,7 @@ namespace LANDANIX.Module.Dashboard.Extensions
             services.TryAddScoped<IDashboardParameterRepository, DefaultDashboardParameterRepository>();
             services.TryAddScoped<IDashboardCategoryRepository, DefaultDashboardCategoryRepository>();
             services.TryAddScoped<ICategotyManager, DefaultCategotyManager>();
-            services.AddSingleton<IDashboardLockProvider<Model.Common.DashboardLockKey>, DashboardLockProvider<Model.Common.DashboardLockKey>>();
+            services.TryAddSingleton<IDashboardLockProvider<Model.Common.DashboardLockKey>, DashboardLockProvider<Model.Common.DashboardLockKey>>();
         }
 
     }

@@ -147,6 +147,10 @@ namespace LANDANIX.Module.Dashboard.Provider
             foreach (var group in parameter.Split(','))
             {
                 var matches = groupSegmentRegex.Matches(group);
+                if (matches.Count == 0)
+                {
+                    continue;
+                }
                 if (matches.Count == 1)
                 {
                     groupNames.Add(group);

@@ -173,12 +173,16 @@ namespace LANDANIX.Module.Dashboard.Provider
         /// <exception cref="DashboardHandleException"></exception>
         public async Task<bool> SaveDashboardAsync(string dashboardId, DashboardSource item)
         {
-            // Save takes no name lock, and it can rename a report without the duplicate check that
-            // add performs.
+            // Save takes no name lock; a rename gets the same duplicate check that add performs.
             var dashboard = _dashboardRepository.GetQueryable(m => m.ID == dashboardId).FirstOrDefault();
             if (dashboard is null)
             {
                 throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_NOT_FOUND_EXCEPTION, "无法保存,未找到报表" + dashboardId);
+            }
+            if (dashboard.NAME != item.Name && _dashboardRepository.GetQueryable(m => m.DASHBOARD_TYPE == dashboard.DASHBOARD_TYPE
+                && m.NAME == item.Name && m.STATE == EntityState.Enable).Any())
+            {
+                throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_EXIST, "已经存在相同的报表 报表类型" + dashboard.DASHBOARD_TYPE + " 报表名称" + item.Name);
             }
             dashboard.NAME = item.Name;
             dashboard.LAYOUT_DATA = item.ToBytes();

@@ -48,6 +48,10 @@ namespace LANDANIX.Module.Dashboard.Tests
 
             Assert.Equal(3, (await query.QueryDataAsync("select id from sales", null!)).Count);
 
+            var joined = (await query.QueryDataAsync("select a.id, b.id from sales a join sales b on b.id = a.id + 1 order by a.id", null!))
+                .Cast<Dictionary<string, object>>().Select(m => $"{m["id"]}-{m["id1"]}");
+            Assert.Equal(new[] { "1-2", "2-3" }, joined);
+
             var schema = await query.GetSqlColumnSchemasAsync("select region, id from sales where id = @id", new() { ["id"] = 1 });
             Assert.Equal(new[] { "region:0", "id:1" }, schema.Select(m => $"{m.Name}:{m.Index}"));
         }

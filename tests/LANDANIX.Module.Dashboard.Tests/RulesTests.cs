@@ -35,7 +35,8 @@ namespace LANDANIX.Module.Dashboard.Tests
         [Fact]
         public void CheckSafeSqlRefusesWritesAndAllowsQueries()
         {
-            foreach (var sql in new[] { "delete from t", "select 1; UPDATE t set a = 1", "insert into t values (1)", "drop table t" })
+            foreach (var sql in new[] { "delete from t", "select 1; UPDATE t set a = 1", "insert into t values (1)", "drop table t",
+                "select 1;delete from t", "select * from t where id in (delete from t)", "alter table t add x int", "exec sp_clear" })
             {
                 Assert.Equal(50040, Assert.Throws<DashboardHandleException>(() => Check.CheckSafeSql(sql)).Code);
             }

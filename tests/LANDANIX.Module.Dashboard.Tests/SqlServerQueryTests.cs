@@ -86,6 +86,9 @@ namespace LANDANIX.Module.Dashboard.Tests
 
             rows = (JArray)(await Query("QueryData", "select $grp, count(*) n from sales group by $grp order by n", new { grp = "region" }))["data"]!;
             Assert.Equal(new[] { "south:1", "north:2" }, rows.Select(m => $"{m["region"]}:{m["n"]}"));
+
+            rows = (JArray)(await Query("QueryData", "select a.id, b.id from sales a join sales b on b.id = a.id + 1 order by a.id"))["data"]!;
+            Assert.Equal(new[] { "1-2", "2-3" }, rows.Select(m => $"{m["id"]}-{m["id1"]}"));
         }
 
         [Fact]

@@ -110,7 +110,13 @@ public class MySqlDataQuery : DataQueryBase
             var obj = new Dictionary<string, object>();
             foreach (var schema in schemaList)
             {
-                obj.Add(schema.Name, reader.GetValue(schema.Index));
+                //重复的列名加上序号，避免覆盖或异常
+                var name = schema.Name;
+                for (var i = 1; obj.ContainsKey(name); i++)
+                {
+                    name = schema.Name + i;
+                }
+                obj.Add(name, reader.GetValue(schema.Index));
             }
 
             result.Add(obj);

@@ -125,7 +125,13 @@ public class SqlDataQuery : DataQueryBase
 
                 var convertObj = _dataConvert.Convert(DBServerType.SqlServer, storeType, objValue);
 
-                obj.Add(schema.Name, convertObj);
+                //重复的列名加上序号，避免覆盖或异常
+                var name = schema.Name;
+                for (var i = 1; obj.ContainsKey(name); i++)
+                {
+                    name = schema.Name + i;
+                }
+                obj.Add(name, convertObj);
             }
 
             result.Add(obj);
