@@ -128,6 +128,18 @@ namespace LANDANIX.Module.Dashboard.Provider
             return needParamters;
         }
         /// <summary>
+        /// 添加一列的值，重复的列名加上序号，避免覆盖或异常
+        /// </summary>
+        protected void AddColumnValue(Dictionary<string, object> row, string columnName, object value)
+        {
+            var name = columnName;
+            for (var i = 1; row.ContainsKey(name); i++)
+            {
+                name = columnName + i;
+            }
+            row.Add(name, value);
+        }
+        /// <summary>
         /// 是否是分组变量
         /// </summary>
         /// <param name="mark"></param>

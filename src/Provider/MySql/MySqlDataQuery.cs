@@ -110,13 +110,7 @@ public class MySqlDataQuery : DataQueryBase
             var obj = new Dictionary<string, object>();
             foreach (var schema in schemaList)
             {
-                //重复的列名加上序号，避免覆盖或异常
-                var name = schema.Name;
-                for (var i = 1; obj.ContainsKey(name); i++)
-                {
-                    name = schema.Name + i;
-                }
-                obj.Add(name, reader.GetValue(schema.Index));
+                AddColumnValue(obj, schema.Name, reader.GetValue(schema.Index));
             }
 
             result.Add(obj);

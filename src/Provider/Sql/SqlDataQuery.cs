@@ -125,13 +125,7 @@ public class SqlDataQuery : DataQueryBase
 
                 var convertObj = _dataConvert.Convert(DBServerType.SqlServer, storeType, objValue);
 
-                //重复的列名加上序号，避免覆盖或异常
-                var name = schema.Name;
-                for (var i = 1; obj.ContainsKey(name); i++)
-                {
-                    name = schema.Name + i;
-                }
-                obj.Add(name, convertObj);
+                AddColumnValue(obj, schema.Name, convertObj);
             }
 
             result.Add(obj);
