@@ -27,7 +27,7 @@ public class DefaultParameterManager : IParameterManager
 
         if (item == default)
         {
-            throw new DashboardHandleException(50010, "未找到参数" + parameterId);
+            throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_NOT_FOUND_EXCEPTION, "未找到参数" + parameterId);
         }
 
         var param = new ParameterItem()
@@ -53,7 +53,7 @@ public class DefaultParameterManager : IParameterManager
         var key = new DashboardLockKey(DashboardLockType.DASHBOARD_ITEM, item.Label);
         if (!await _lockProvider.WaitAsync(key, 10000))
         {
-            throw new DashboardHandleException(60060, "多个用户操作同一个参数，导致系统繁忙，请稍后操作");
+            throw new DashboardHandleException(ResultCode.DASHBOARD_COMMON_LOCK_EXCEPTION, "多个用户操作同一个参数，导致系统繁忙，请稍后操作");
         }
 
         try
@@ -64,7 +64,7 @@ public class DefaultParameterManager : IParameterManager
             //检查是否存在相同的编码
             if (isExisted)
             {
-                throw new DashboardHandleException(50030, "已经存在相同的参数 报表名称" + item.Label);
+                throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_EXIST, "已经存在相同的参数 报表名称" + item.Label);
             }
 
             //添加数据库
@@ -99,7 +99,7 @@ public class DefaultParameterManager : IParameterManager
         var entity = _parameterRepository.GetQueryable(m => m.ID == parameterId).FirstOrDefault();
         if (entity == default)
         {
-            throw new DashboardHandleException(50010, "无法保存,未找到参数" + parameterId);
+            throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_NOT_FOUND_EXCEPTION, "无法保存,未找到参数" + parameterId);
         }
 
         entity.LABEL = item.Label;
@@ -127,7 +127,7 @@ public class DefaultParameterManager : IParameterManager
             var key = new DashboardLockKey(DashboardLockType.DASHBOARD_ITEM, entity.LABEL);
             if (!_lockProvider.Wait(key, 10000))
             {
-                throw new DashboardHandleException(60060, "多个用户操作同一个参数，导致系统繁忙，请稍后操作");
+                throw new DashboardHandleException(ResultCode.DASHBOARD_COMMON_LOCK_EXCEPTION, "多个用户操作同一个参数，导致系统繁忙，请稍后操作");
             }
 
             try

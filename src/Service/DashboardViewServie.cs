@@ -120,7 +120,7 @@ namespace LANDANIX.Module.Dashboard.Service
         private async Task<IDataQuery> GetDataQueryAsync(string dataSourceId)
         {
 
-            var connectItem = await _connectionProvider.GetConnectItemAsync(dataSourceId) ?? throw new DashboardHandleException(50010, "未找到数据源" + dataSourceId);
+            var connectItem = await _connectionProvider.GetConnectItemAsync(dataSourceId) ?? throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_NOT_FOUND_EXCEPTION, "未找到数据源" + dataSourceId);
             return _queryFactory.CreateQuery(connectItem.Type, connectItem.ConnectString);
         }
 
