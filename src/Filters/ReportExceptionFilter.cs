@@ -16,17 +16,17 @@ public class ReportExceptionFilter : IExceptionFilter
     public void OnException(ExceptionContext context)
     {
         int code=60010;
-        if (context.Exception is AggregateException)
+        if (context.Exception is AggregateException aggregateException)
         {
-            ((AggregateException)context.Exception).Handle( ex => 
+            aggregateException.Handle( ex => 
             {
                 _logger.LogError(ex, "服务异常");
                 return true; 
             });
         }
-        else if (context.Exception is DashboardHandleException)
+        else if (context.Exception is DashboardHandleException handleException)
         {
-            code=((DashboardHandleException)context.Exception).Code;
+            code=handleException.Code;
             _logger.LogError(context.Exception, "服务异常");
         }
         else

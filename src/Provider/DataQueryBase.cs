@@ -173,14 +173,14 @@ namespace LANDANIX.Module.Dashboard.Provider
                 }
                 else if (matches[matches.Count - 2].Value.Trim().ToLower() == "as")
                 {
-                    groupNames.Add(string.Join(" ", matches.SkipLast(2).Select(m => m.Value).ToList()));
+                    groupNames.Add(string.Join(" ", matches.SkipLast(2).Select(m => m.Value)));
                 }
                 else
                 {
-                    groupNames.Add(string.Join(" ", matches.SkipLast(1).Select(m => m.Value).ToList()));
+                    groupNames.Add(string.Join(" ", matches.SkipLast(1).Select(m => m.Value)));
                 }
             }
-            return string.Join(",", groupNames.ToArray());
+            return string.Join(",", groupNames);
         }
     }
 }

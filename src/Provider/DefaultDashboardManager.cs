@@ -64,7 +64,7 @@ namespace LANDANIX.Module.Dashboard.Provider
                 };
                 _dashboardRepository.Add(dashboardItem);
                 _dashboardRepository.SaveChanges();
-                return dashboardItem.ID.ToString();
+                return dashboardItem.ID;
             }
             finally
             {

@@ -86,7 +86,7 @@ public class DefaultParameterManager : IParameterManager
             _parameterRepository.Add(entity);
             _parameterRepository.SaveChanges();
 
-            return entity.ID.ToString();
+            return entity.ID;
         }
         finally
         {

@@ -272,11 +272,10 @@ namespace LANDANIX.Module.Dashboard.Views
         [Route("QuerySchemas"), HttpPost]
         public async Task<DashboardResult<List<ColumnsSchema>>> QuerySchemas(QuerySchemasInput input)
         {
-            byte[] bytess = Convert.FromBase64String(input.Command);
-            string _command = Encoding.UTF8.GetString(bytess);
-            Model.Common.Check.CheckSafeSql(_command);
+            string command = Encoding.UTF8.GetString(Convert.FromBase64String(input.Command));
+            Check.CheckSafeSql(command);
             return DashboardResult<List<ColumnsSchema>>.GetSuccess(
-                  await _service.GetSqlColumnSchemasAsync(input.DataSourceId, _command, input.Parameters));
+                  await _service.GetSqlColumnSchemasAsync(input.DataSourceId, command, input.Parameters));
         }
 
         /// <summary>
@@ -287,11 +286,10 @@ namespace LANDANIX.Module.Dashboard.Views
         [Route("QueryData"), HttpPost]
         public async Task<DashboardResult<IEnumerable<object>>> QueryData(QueryDataInput input)
         {
-            byte[] bytess = Convert.FromBase64String(input.Command);
-            string _command = Encoding.UTF8.GetString(bytess);
-            Model.Common.Check.CheckSafeSql(_command);
+            string command = Encoding.UTF8.GetString(Convert.FromBase64String(input.Command));
+            Check.CheckSafeSql(command);
             return DashboardResult<IEnumerable<object>>.GetSuccess(
-                   await _service.QueryDataAsync(input.DataSourceId, _command, input.Parameters));
+                   await _service.QueryDataAsync(input.DataSourceId, command, input.Parameters));
         }
 
         /// <summary>

@@ -19,11 +19,10 @@ public class DashboardLockKey
         {
             return false;
         }
-        if (!(obj is DashboardLockKey))
+        if (obj is not DashboardLockKey other)
         {
             return false;
         }
-        DashboardLockKey other = (DashboardLockKey)obj;
         if (this.Key.Equals(other.Key))
         {
             return Type.Equals(other.Type);

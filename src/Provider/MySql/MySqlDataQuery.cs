@@ -116,6 +116,6 @@ public class MySqlDataQuery : DataQueryBase
             result.Add(obj);
         }
 
-        return await Task.FromResult(result);
+        return result;
     }
 }

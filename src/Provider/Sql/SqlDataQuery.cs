@@ -131,6 +131,6 @@ public class SqlDataQuery : DataQueryBase
             result.Add(obj);
         }
 
-        return await Task.FromResult(result);
+        return result;
     }
 }
