@@ -29,7 +29,7 @@ namespace LANDANIX.Module.Dashboard.Extensions
 
         private static void AddDefaultService(IServiceCollection services)
         {
-            //Provier
+            //Provider
             services.TryAddScoped<IDbConnectionProvider, DbConnectionProvider>();
             services.TryAddScoped<IDashboardManager, DefaultDashboardManager>(); 
             services.TryAddScoped<IParameterManager, DefaultParameterManager>();

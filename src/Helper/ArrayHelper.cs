@@ -30,7 +30,7 @@ namespace LANDANIX.Module.Dashboard.Helper
             //取顶级节点
             List<TSource> topSources = source.Where(m => getParentMember(m) == null).ToList();
             //取非级节点
-            Dictionary<string,IGrouping<string,TSource>> childesSource = source.Where(m => getParentMember(m) != null)
+            Dictionary<string,IGrouping<string,TSource>> childrenSource = source.Where(m => getParentMember(m) != null)
                 .GroupBy(getParentMember)
                 .ToDictionary(m=>m.Key,m=>m);
             List<TNode> allNodes = new List<TNode>();
@@ -44,14 +44,14 @@ namespace LANDANIX.Module.Dashboard.Helper
                 {
                     nodeSet(top, node);
                 }
-                AddChildes(top, node, getIdMember, getNameMember, nodeSet, childesSource);
+                AddChildren(top, node, getIdMember, getNameMember, nodeSet, childrenSource);
 
                 allNodes.Add(node);
             }
             return allNodes;
         }
 
-        static void AddChildes<TSource,TNode>(TSource source,TNode node,
+        static void AddChildren<TSource,TNode>(TSource source,TNode node,
             Func<TSource,string> idMember,
             Func<TSource,string> nameMember,
             Action<TSource,TNode> nodeSet,
@@ -59,17 +59,17 @@ namespace LANDANIX.Module.Dashboard.Helper
              where TNode:TreeNode,new()
         {
             string id=idMember(source);
-            IGrouping<string,TSource> currentChildes;
-            if (sourceGroup.TryGetValue(id, out currentChildes))
+            IGrouping<string,TSource> currentChildren;
+            if (sourceGroup.TryGetValue(id, out currentChildren))
             {
                 node.Children = new ();
-                foreach (TSource child in currentChildes)
+                foreach (TSource child in currentChildren)
                 {
                     TNode childNode = new TNode();
                     childNode.ID = idMember(child);
                     childNode.Name=nameMember(child);
                     if(nodeSet!=null) { nodeSet(child, childNode); }
-                    AddChildes(child, childNode, idMember, nameMember, nodeSet, sourceGroup);
+                    AddChildren(child, childNode, idMember, nameMember, nodeSet, sourceGroup);
                     node.Children.Add(childNode);
                 }
             }
@@ -80,7 +80,7 @@ namespace LANDANIX.Module.Dashboard.Helper
         {
             List<CategoryItem> topNodes = sources.Where(m => string.IsNullOrEmpty(m.ParentId)).ToList();
 
-            Dictionary<string, IGrouping<string, CategoryItem>> childesSource = sources.Where(m => !string.IsNullOrEmpty(m.ParentId))
+            Dictionary<string, IGrouping<string, CategoryItem>> childrenSource = sources.Where(m => !string.IsNullOrEmpty(m.ParentId))
                .GroupBy(m=>m.ParentId)
                .ToDictionary(m => m.Key, m => m);
             Dictionary<string, CategoryTreeNode> allDict = new Dictionary<string, CategoryTreeNode>();
@@ -93,7 +93,7 @@ namespace LANDANIX.Module.Dashboard.Helper
                     Title = top.CategoryName,
                     Description = top.Description
                 };
-                AddChildes(top, node, childesSource, allDict);
+                AddChildren(top, node, childrenSource, allDict);
                 allNodes.Add(node);
                 allDict.TryAdd(top.ID, node);
             }
@@ -112,7 +112,7 @@ namespace LANDANIX.Module.Dashboard.Helper
                         {
                             categoryTreeNode.Children = new List<CategoryTreeNode>();
                         }
-                        var childreDashboards = dashboardGroup.OrderBy(m => m.CreateAt ?? new DateTime(2023, 1, 1))
+                        var childDashboards = dashboardGroup.OrderBy(m => m.CreateAt ?? new DateTime(2023, 1, 1))
                             .Select(dashboard => new CategoryDashboardNode()
                             {
                                 Key = dashboard.ID,
@@ -120,7 +120,7 @@ namespace LANDANIX.Module.Dashboard.Helper
                                 Type = dashboard.Type,
                                 IsLeaf = true
                             });
-                        categoryTreeNode.Children.AddRange(childreDashboards);
+                        categoryTreeNode.Children.AddRange(childDashboards);
                     }
                     else
                     {
@@ -129,7 +129,7 @@ namespace LANDANIX.Module.Dashboard.Helper
                 }
 
                 //没有归类的所有看板放置到根节点
-                var noCategoryTopDashboadrds = dashboardTopNodesContainer.OrderBy(m => m.CreateAt ?? new DateTime(2023, 1, 1)).Select(
+                var noCategoryTopDashboards = dashboardTopNodesContainer.OrderBy(m => m.CreateAt ?? new DateTime(2023, 1, 1)).Select(
                     dashboard => new CategoryDashboardNode()
                     {
                         Key = dashboard.ID,
@@ -137,17 +137,17 @@ namespace LANDANIX.Module.Dashboard.Helper
                         Type = dashboard.Type,
                         IsLeaf = true
                     });
-                allNodes.AddRange(noCategoryTopDashboadrds);
+                allNodes.AddRange(noCategoryTopDashboards);
             }
             return allNodes;
         }
 
-        private static void AddChildes(CategoryItem source, CategoryTreeNode node, Dictionary<string, IGrouping<string, CategoryItem>> sourceGroup, Dictionary<string, CategoryTreeNode> nodeDict)
+        private static void AddChildren(CategoryItem source, CategoryTreeNode node, Dictionary<string, IGrouping<string, CategoryItem>> sourceGroup, Dictionary<string, CategoryTreeNode> nodeDict)
         {
-            if (sourceGroup.TryGetValue(source.ID, out var currentChildes))
+            if (sourceGroup.TryGetValue(source.ID, out var currentChildren))
             {
                 node.Children = new List<CategoryTreeNode>();
-                foreach (CategoryItem child in currentChildes.OrderBy(m => m.CreateAt ?? new DateTime(2023, 1, 1)))
+                foreach (CategoryItem child in currentChildren.OrderBy(m => m.CreateAt ?? new DateTime(2023, 1, 1)))
                 {
                     CategoryTreeNode childNode = new CategoryNode()
                     {
@@ -155,7 +155,7 @@ namespace LANDANIX.Module.Dashboard.Helper
                         Title = child.CategoryName,
                         Description=child.Description
                     };
-                    AddChildes(child, childNode, sourceGroup, nodeDict);
+                    AddChildren(child, childNode, sourceGroup, nodeDict);
                     node.Children.Add(childNode);
                     nodeDict.TryAdd(child.ID,childNode);
                 }

@@ -51,8 +51,8 @@ namespace LANDANIX.Module.Dashboard.Provider
                 Regex replaceGroupNameRegex = new Regex(@"(?<!group\s+by\s+(\w+\s*,\s*)*)\$(\w+)", RegexOptions.IgnoreCase);
                 sqlCommand = replaceGroupNameRegex.Replace(sqlCommand, (match) =>
                 {
-                    string group_name = match.Groups[2].Value;
-                    if (parameters != null && parameters.TryGetValue(group_name, out object value))
+                    string groupName = match.Groups[2].Value;
+                    if (parameters != null && parameters.TryGetValue(groupName, out object value))
                     {
                         return Convert.ToString(value);
                     }
@@ -114,18 +114,18 @@ namespace LANDANIX.Module.Dashboard.Provider
         {
             if (parameters == null)
                 return null;
-            Dictionary<string, object> needParamters = new Dictionary<string, object>();
+            Dictionary<string, object> needParameters = new Dictionary<string, object>();
             Regex regex = new Regex(@"@(\w+)");
-            var matchs = regex.Matches(sqlCommand);
-            foreach (Match match in matchs)
+            var matches = regex.Matches(sqlCommand);
+            foreach (Match match in matches)
             {
                 var parameterName = match.Groups[1].Value;
                 if (parameters.TryGetValue(parameterName, out object value))
                 {
-                    needParamters.TryAdd(parameterName, value);
+                    needParameters.TryAdd(parameterName, value);
                 }
             }
-            return needParamters;
+            return needParameters;
         }
         /// <summary>
         /// 添加一列的值，重复的列名加上序号，避免覆盖或异常

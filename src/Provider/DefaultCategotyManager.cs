@@ -16,7 +16,7 @@ namespace LANDANIX.Module.Dashboard.Provider
 
         public async Task<string> AddCategoryItem(CategoryItemSource source)
         {
-            DASHBOARD_CATEGORY dashboardItem = new DASHBOARD_CATEGORY()
+            DASHBOARD_CATEGORY category = new DASHBOARD_CATEGORY()
             {
                 ID = Guid.NewGuid().ToString(),
                 NAME = source.CategoryName,
@@ -27,9 +27,9 @@ namespace LANDANIX.Module.Dashboard.Provider
                 CREATE_AT = DateTime.Now,
                 MODIFIED_AT = DateTime.Now,
             };
-            _categoryRepository.Add(dashboardItem);
+            _categoryRepository.Add(category);
             await _categoryRepository.SaveChangesAsync();
-            return dashboardItem.ID;
+            return category.ID;
         }
 
         public async Task<int> DeleteCategoryItem(string categoryId)

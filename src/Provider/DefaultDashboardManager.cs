@@ -34,8 +34,8 @@ namespace LANDANIX.Module.Dashboard.Provider
 
             // The lock is keyed by report name, not ID, so adds, deletes and other operations on
             // the same name wait on each other for up to 10000 ms before failing.
-            var dashboadItemLockKey = new DashboardLockKey(DashboardLockType.DASHBOARD_ITEM, item.Name);
-            if (!(await _lockProvider.WaitAsync(dashboadItemLockKey, 10000)))
+            var dashboardItemLockKey = new DashboardLockKey(DashboardLockType.DASHBOARD_ITEM, item.Name);
+            if (!(await _lockProvider.WaitAsync(dashboardItemLockKey, 10000)))
             {
                 throw new DashboardHandleException(ResultCode.DASHBOARD_COMMON_LOCK_EXCEPTION, "多个用户操作同一个报表，导致系统繁忙，请稍后操作");
             }
@@ -70,7 +70,7 @@ namespace LANDANIX.Module.Dashboard.Provider
             {
                 // Released in finally so a duplicate error or a failed save does not leave the
                 // name locked.
-                _lockProvider.Release(dashboadItemLockKey);
+                _lockProvider.Release(dashboardItemLockKey);
             }
 
         }
@@ -86,9 +86,9 @@ namespace LANDANIX.Module.Dashboard.Provider
             if (dashboardItem is not null)
             {
                 // The key comes from the stored name, because the caller only passes the ID.
-                var dashboadItemLockKey = new DashboardLockKey(DashboardLockType.DASHBOARD_ITEM, dashboardItem.NAME);
+                var dashboardItemLockKey = new DashboardLockKey(DashboardLockType.DASHBOARD_ITEM, dashboardItem.NAME);
                 // This path waits synchronously, unlike the add path.
-                if (!_lockProvider.Wait(dashboadItemLockKey, 10000))
+                if (!_lockProvider.Wait(dashboardItemLockKey, 10000))
                 {
                     throw new DashboardHandleException(ResultCode.DASHBOARD_COMMON_LOCK_EXCEPTION, "多个用户操作同一个报表，导致系统繁忙，请稍后操作");
                 }
@@ -99,7 +99,7 @@ namespace LANDANIX.Module.Dashboard.Provider
                 }
                 finally
                 {
-                    _lockProvider.Release(dashboadItemLockKey);
+                    _lockProvider.Release(dashboardItemLockKey);
                 }
             }
             // Returns true whether or not a row was removed.

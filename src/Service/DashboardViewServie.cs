@@ -130,8 +130,8 @@ namespace LANDANIX.Module.Dashboard.Service
         /// <returns></returns>
         public async Task<IList<CategoryTreeNode>> GetDashboardTreeAsync(string type)
         {
-            var _abstracts = await DashboardManager.GetAbstractsAsync(type);
-            return (await CategotyManager.GetCategoryItems()).ToTree(_abstracts);
+            var abstracts = await DashboardManager.GetAbstractsAsync(type);
+            return (await CategotyManager.GetCategoryItems()).ToTree(abstracts);
         }
 
 
