@@ -43,12 +43,7 @@ namespace LANDANIX.Module.Dashboard.Provider
             {
                 // The duplicate check runs inside the lock so two concurrent adds of the same type
                 // and name cannot both pass it.
-                var count = _dashboardRepository.GetQueryable(m => m.DASHBOARD_TYPE == item.Type
-                    && m.NAME == item.Name && m.STATE == EntityState.Enable).Count();
-                if (count > 0)
-                {
-                    throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_EXIST, "已经存在相同的报表 报表类型" + item.Type + " 报表名称" + item.Name);
-                }
+                CheckDashboardNotExist(item.Type, item.Name);
                 var dashboardItem = new DASHBOARD_ITEM
                 {
                     ID = Guid.NewGuid().ToString(),
@@ -179,10 +174,9 @@ namespace LANDANIX.Module.Dashboard.Provider
             {
                 throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_NOT_FOUND_EXCEPTION, "无法保存,未找到报表" + dashboardId);
             }
-            if (dashboard.NAME != item.Name && _dashboardRepository.GetQueryable(m => m.DASHBOARD_TYPE == dashboard.DASHBOARD_TYPE
-                && m.NAME == item.Name && m.STATE == EntityState.Enable).Any())
+            if (dashboard.NAME != item.Name)
             {
-                throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_EXIST, "已经存在相同的报表 报表类型" + dashboard.DASHBOARD_TYPE + " 报表名称" + item.Name);
+                CheckDashboardNotExist(dashboard.DASHBOARD_TYPE, item.Name);
             }
             dashboard.NAME = item.Name;
             dashboard.LAYOUT_DATA = item.ToBytes();
@@ -193,6 +187,18 @@ namespace LANDANIX.Module.Dashboard.Provider
             _dashboardRepository.Update(dashboard);
             await _dashboardRepository.SaveChangesAsync();
             return true;
+        }
+
+        /// <summary>
+        /// 检查同类型下是否已有同名的启用报表
+        /// </summary>
+        /// <exception cref="DashboardHandleException"></exception>
+        private void CheckDashboardNotExist(string type, string name)
+        {
+            if (_dashboardRepository.GetQueryable(m => m.DASHBOARD_TYPE == type && m.NAME == name && m.STATE == EntityState.Enable).Any())
+            {
+                throw new DashboardHandleException(ResultCode.DASHBOARD_ITEM_EXIST, "已经存在相同的报表 报表类型" + type + " 报表名称" + name);
+            }
         }
     }
 }
